@@ -105,7 +105,8 @@ public class ProductService : IProductService
             CreatorPrefix: definitions.creator.CodePrefix,
             MethodPrefix: definitions.type.CodePrefix,
             SizePrefix: definitions.size.CodePrefix,
-            Sequence: settings.LastCodeSequence));
+            Sequence: settings.LastCodeSequence,
+            Pattern: settings.CodePattern));
 
         var now = DateTime.UtcNow;
         var product = new Product

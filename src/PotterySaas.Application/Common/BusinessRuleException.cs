@@ -1,0 +1,3 @@
+namespace PotterySaas.Application.Common;
+
+public class BusinessRuleException(string message) : Exception(message);

@@ -1,0 +1,3 @@
+namespace PotterySaas.Application.Common;
+
+public class NotFoundException(string message) : Exception(message);

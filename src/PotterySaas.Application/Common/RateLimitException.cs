@@ -1,0 +1,3 @@
+namespace PotterySaas.Application.Common;
+
+public class RateLimitException(string message) : Exception(message);

@@ -1,0 +1,12 @@
+namespace PotterySaas.Domain.Enums;
+
+public enum DefinitionType
+{
+    Size,
+    Type,
+    Method,
+    Material,
+    Creator,
+    Place,
+    ProductStatus
+}

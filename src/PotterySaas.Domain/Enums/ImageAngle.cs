@@ -1,0 +1,10 @@
+namespace PotterySaas.Domain.Enums;
+
+public enum ImageAngle
+{
+    Front,
+    Back,
+    Side,
+    Top,
+    Bottom
+}

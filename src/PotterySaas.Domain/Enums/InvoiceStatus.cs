@@ -1,0 +1,7 @@
+namespace PotterySaas.Domain.Enums;
+
+public enum InvoiceStatus
+{
+    Active,
+    Canceled
+}

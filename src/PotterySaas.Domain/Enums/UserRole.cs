@@ -1,0 +1,7 @@
+namespace PotterySaas.Domain.Enums;
+
+public enum UserRole
+{
+    SuperAdmin,
+    TenantAdmin
+}
