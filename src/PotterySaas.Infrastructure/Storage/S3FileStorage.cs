@@ -47,6 +47,7 @@ public class S3FileStorage : IFileStorage
             Key = key,
             Verb = HttpVerb.PUT,
             ContentType = contentType,
+            Protocol = _options.ServiceUrl?.StartsWith("http://") == true ? Protocol.HTTP : Protocol.HTTPS,
             Expires = DateTime.UtcNow.AddMinutes(_options.PresignedUrlExpiryMinutes)
         };
 
