@@ -45,7 +45,6 @@ public class JwtTokenGenerator : IJwtTokenGenerator
         var claims = new Dictionary<string, object>
         {
             [ClaimTypes.NameIdentifier] = user.Id.ToString(),
-            [ClaimTypes.Name] = user.FullName,
             [ClaimTypes.Role] = user.Role.ToString()
         };
         if (user.TenantId is not null)
