@@ -109,8 +109,7 @@ using (var scope = app.Services.CreateScope())
         {
             Id = Guid.NewGuid(),
             FullName = config["SuperAdmin:FullName"] ?? "Super Admin",
-            PhoneNumber = config["SuperAdmin:PhoneNumber"]?.Trim()
-                          ?? throw new InvalidOperationException("SuperAdmin:PhoneNumber is not configured."),
+            PhoneNumber = config["SuperAdmin:PhoneNumber"]!.Trim(),
             Role = UserRole.SuperAdmin,
             CreatedAt = DateTime.UtcNow
         });
