@@ -39,13 +39,20 @@ public class AuthAndWorkspaceTests
     }
 
     [Fact]
-    public async Task SignIn_RefusesWrongOrUsedCodeUnknownPhoneAndFourthRequest()
+    public async Task SignIn_RefusesWrongUsedOrOverguessedCodeUnknownPhoneAndFourthRequest()
     {
         var adminPhone = _api.NewPhone();
         await _api.OpenWorkspaceAsync("sign-in-rules", adminPhone);
         var client = _api.CreateClient("sign-in-rules");
         var used = new { phoneNumber = adminPhone, code = _api.LatestCode(adminPhone) };
         Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/auth/verify-otp", used)).StatusCode);
+
+        await client.PostAsJsonAsync("/api/auth/request-otp", new { phoneNumber = adminPhone });
+        var fresh = new { phoneNumber = adminPhone, code = _api.LatestCode(adminPhone) };
+        var guess = new { phoneNumber = adminPhone, code = fresh.code == "000000" ? "000001" : "000000" };
+        for (var i = 0; i < 5; i++)
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/auth/verify-otp", guess)).StatusCode);
+        Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("/api/auth/verify-otp", fresh)).StatusCode);
 
         var unknown = _api.NewPhone();
         for (var i = 0; i < 3; i++)

@@ -32,6 +32,8 @@ public class SalesTests
         var second = await ws.AddProductAsync("Vase two");
         var items = new[] { new { productId = first.Str("id"), price = 3_500_000 }, new { productId = second.Str("id"), price = 3_000_000 } };
 
+        var twice = new[] { items[0], items[0] };
+        Assert.Equal(HttpStatusCode.BadRequest, (await ws.Admin.PostAsJsonAsync("/api/invoices", new { customerPhone = "0936", customerName = "Reza", items = twice })).StatusCode);
         var invoice = await ws.Admin.PostJsonAsync("/api/invoices", new { customerPhone = "0936", customerName = "Reza", items });
         Assert.Equal(("6500000", "Active", "Reza"), (invoice.Str("totalPrice"), invoice.Str("status"), invoice.Str("customerName")));
         Assert.Equal((await ws.Admin.GetJsonAsync("/api/customers/by-phone?phone=0936")).Str("id"), invoice.Str("customerId"));

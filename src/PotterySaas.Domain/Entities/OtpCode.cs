@@ -8,5 +8,6 @@ public class OtpCode
     public string Code { get; set; } = string.Empty;
     public DateTime ExpiresAt { get; set; }
     public bool IsUsed { get; set; }
+    public int FailedAttempts { get; set; }
     public DateTime CreatedAt { get; set; }
 }

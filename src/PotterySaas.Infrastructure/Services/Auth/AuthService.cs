@@ -13,6 +13,7 @@ public class AuthService : IAuthService
     private const int OtpExpiryMinutes = 2;
     private const int RateLimitWindowMinutes = 10;
     private const int RateLimitMaxRequests = 3;
+    private const int MaxVerifyAttempts = 5;
 
     private readonly AppDbContext _db;
     private readonly ISmsSender _smsSender;
@@ -74,6 +75,12 @@ public class AuthService : IAuthService
 
         if (otp is null || otp.IsUsed || otp.ExpiresAt < DateTime.UtcNow)
         {
+            // Count the failed try against the phone's open codes; a code stops working after MaxVerifyAttempts failures.
+            await _db.OtpCodes
+                .Where(o => o.TenantId == tenantId && o.PhoneNumber == phoneNumber && !o.IsUsed)
+                .ExecuteUpdateAsync(s => s
+                    .SetProperty(o => o.FailedAttempts, o => o.FailedAttempts + 1)
+                    .SetProperty(o => o.IsUsed, o => o.FailedAttempts + 1 >= MaxVerifyAttempts), cancellationToken);
             throw new BusinessRuleException("Invalid or expired verification code.");
         }
 

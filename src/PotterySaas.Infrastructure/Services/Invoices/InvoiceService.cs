@@ -66,6 +66,8 @@ public class InvoiceService : IInvoiceService
         }
 
         var productIds = dto.Items.Select(i => i.ProductId).ToList();
+        if (productIds.Count != productIds.Distinct().Count())
+            throw new BusinessRuleException("A product can appear only once in an invoice.");
         var products = await _db.Products.Include(p => p.StatusDefinition).Where(p => productIds.Contains(p.Id)).ToListAsync(cancellationToken);
 
         if (products.Count != productIds.Distinct().Count())
