@@ -70,7 +70,7 @@ public class InvoiceService : IInvoiceService
             throw new BusinessRuleException("A product can appear only once in an invoice.");
         var products = await _db.Products.Include(p => p.StatusDefinition).Where(p => productIds.Contains(p.Id)).ToListAsync(cancellationToken);
 
-        if (products.Count != productIds.Distinct().Count())
+        if (products.Count != productIds.Count)
             throw new BusinessRuleException("One or more products could not be found.");
 
         var alreadySold = await _db.InvoiceItems.Where(ii => productIds.Contains(ii.ProductId) && ii.Invoice.Status == InvoiceStatus.Active).Select(ii => ii.ProductId).ToListAsync(cancellationToken);
