@@ -103,7 +103,7 @@ public class ProductService : IProductService
         settings.LastCodeSequence += 1;
         var code = _codeGenerationService.GenerateCode(new CodeGenerationInput(
             CreatorPrefix: definitions.creator.CodePrefix,
-            MethodPrefix: definitions.type.CodePrefix,
+            TypePrefix: definitions.type.CodePrefix,
             SizePrefix: definitions.size.CodePrefix,
             Sequence: settings.LastCodeSequence,
             Pattern: settings.CodePattern));
