@@ -83,8 +83,6 @@ public class InvoiceService : IInvoiceService
                 throw new BusinessRuleException($"Product '{product.Name}' ({product.Code}) is not available for sale.");
         }
 
-        var availableDefinition = await _db.Definitions.FirstOrDefaultAsync(
-            d => d.TenantId == tenantId && d.DefinitionType == DefinitionType.ProductStatus && d.Name == "Available", cancellationToken);
         var soldDefinition = await _db.Definitions.FirstOrDefaultAsync(
             d => d.TenantId == tenantId && d.DefinitionType == DefinitionType.ProductStatus && d.Name == "Sold", cancellationToken);
 
